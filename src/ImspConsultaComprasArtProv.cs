@@ -1,5 +1,5 @@
 using BradeMex;
-using TmspTiposComunesCompras;
+using static BradeMex.TmspTiposComunesCompras;
 
 namespace BradeMex
 {

@@ -1,6 +1,6 @@
 using System;
 using BrilalinComun;
-using TmspTiposComunesCompras;
+using static BradeMex.TmspTiposComunesCompras;
 
 namespace BradeMex
 {

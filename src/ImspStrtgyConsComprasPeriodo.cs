@@ -1,7 +1,7 @@
 using System;
 using BrilalinComun;
 using System.Data;
-using TmspTiposComunesCompras;
+using static BradeMex.TmspTiposComunesCompras;
 
 namespace BradeMex
 {

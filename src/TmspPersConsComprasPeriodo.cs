@@ -1,7 +1,7 @@
 namespace BradeMex
 {
   using System.Data;
-  using MspComun;
+  using BrilalinComun;
 
 
 	// TmspPersConsComprasPeriodo

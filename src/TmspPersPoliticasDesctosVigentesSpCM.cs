@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Text;
-using MspComun;
-using MspInventarios;
+using BrilalinComun;
+using BrilalinInventarios;
 
 namespace BradeMex {
   /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using MspComun;
-using MspInventarios;
+using BrilalinComun;
+using BrilalinInventarios;
 
 namespace BradeMex {
   /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MspInventarios;
+using BrilalinInventarios;
 
 namespace BradeMex {
   public abstract class TmspPolsDesctosVigentesCM : ImspPolsDesctosVigentesCM {

@@ -2,7 +2,7 @@ namespace BradeMex {
   using System;
   using System.Data;
   using System.Text;
-  using MspComun;
+  using BrilalinComun;
 
   /// <summary>
   /// Fills monthly purchase columns for one article, split by half year, for the current year and
