@@ -94,29 +94,24 @@ namespace BrilalinComun
 
         public void CommitTransaction(Object ADueno)
         {
-            if (FTransaccion == null)
-                return;
-            try
-            {
-                FTransaccion.Commit();
-            }
-            catch (FbException ex)
-            {
-                throw new TmspException(ex);
-            }
-            finally
-            {
-                FTransaccion = null;
-            }
+            CerrarTransaccion(true);
         }
 
         public void RollbackTransaction(Object ADueno)
+        {
+            CerrarTransaccion(false);
+        }
+
+        private void CerrarTransaccion(Boolean AConfirmar)
         {
             if (FTransaccion == null)
                 return;
             try
             {
-                FTransaccion.Rollback();
+                if (AConfirmar)
+                    FTransaccion.Commit();
+                else
+                    FTransaccion.Rollback();
             }
             catch (FbException ex)
             {
