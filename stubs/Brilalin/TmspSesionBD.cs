@@ -47,11 +47,13 @@ namespace BrilalinComun
 
         public TmspSesionBD(String ACadenaConexion)
         {
-            CadenaConexion = ACadenaConexion;
             FConexion = new FbConnection(ACadenaConexion);
         }
 
-        public String CadenaConexion { get; private set; }
+        public String CadenaConexion
+        {
+            get { return FConexion.ConnectionString; }
+        }
 
         public void SetTransactionType(TmspCommon.TmspTransactionType ATipo)
         {
