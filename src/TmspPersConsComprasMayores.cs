@@ -71,9 +71,9 @@ namespace BradeMex
             foreach (DataRow ldr in AConsComprasMayores.TblDesglose.Rows)
             {
                 decimal lnPerc = TmspOpcion.OpcStrToDecimal(ldr["COMPRA_CANTIDAD"].ToString());
-                // When the rounded total is zero, the decimal division throws
-                // DivideByZeroException.
-                ldr["PERC"] = (Math.Round(lnPerc, 0) * 100) / Math.Round(lnTotal, 0);
+                // When the rounded total is zero, the share keeps its 0.0 placeholder.
+                if (Math.Round(lnTotal, 0) != 0)
+                    ldr["PERC"] = (Math.Round(lnPerc, 0) * 100) / Math.Round(lnTotal, 0);
                 lnSum += lnPerc;
 
             }
@@ -83,7 +83,7 @@ namespace BradeMex
             if (lnSum != 0 && lnTotal != 0)
             {
                 AConsComprasMayores.TblTotales.Rows[0]["CANTIDAD_N_ELEMENTOS"] = lnSum;
-                if (lnTotal != 0)
+                if (Math.Round(lnTotal, 0) != 0)
                     AConsComprasMayores.TblTotales.Rows[0]["PERC"] = (Math.Round(lnSum, 0) * 100) / Math.Round(lnTotal, 0);
             }
 

@@ -196,6 +196,19 @@ namespace BradeMex.Tests
             Assert.Equal(365m, Valor(lConsulta.TblTotales, 0, "CANTIDAD_TOTAL"));
             Assert.Equal(290m, Valor(lConsulta.TblTotales, 0, "CANTIDAD_N_ELEMENTOS"));
             Assert.Equal(79.45m, Valor(lConsulta.TblTotales, 0, "PERC"));
+
+            // A month whose total rounds to zero: the shares stay at 0, and a zero total is dropped.
+            lConsulta.FechaInicial = new DateTime(FAnio, 5, 1);
+            lConsulta.FechaFinal = new DateTime(FAnio, 5, 31);
+            TFixtureEmpresa.Compra(7, 6, 2, 2, new DateTime(FAnio, 5, 5), 12, 1, "PZA", 1, 0, 0);
+            new TmspPersConsComprasMayores().ObtenerDatos(lConsulta);
+            Assert.Equal(1, lConsulta.TblDesglose.Rows.Count);
+            Assert.Equal(0, lConsulta.TblTotales.Rows.Count);
+
+            TFixtureEmpresa.Compra(8, 6, 2, 2, new DateTime(FAnio, 5, 5), 11, 1, "PZA", 1, 0.4m, 0);
+            new TmspPersConsComprasMayores().ObtenerDatos(lConsulta);
+            Assert.Equal(0m, Valor(lConsulta.TblDesglose, 0, "PERC"));
+            Assert.Equal(0.4m, Valor(lConsulta.TblTotales, 0, "CANTIDAD_N_ELEMENTOS"));
         }
 
         [Fact]
