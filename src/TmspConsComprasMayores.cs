@@ -69,8 +69,7 @@ namespace BradeMex
 
         public void Inicializar()
         {
-            // FechaInicial is never set here, so it keeps DateTime's default value.
-            this.FechaFinal = DateTime.MinValue;
+            this.FechaInicial = DateTime.MinValue;
             this.FechaFinal = DateTime.MinValue;
             this.NombreConsultaFavorita = String.Empty;
             // Default limit of ten elements in the ranking.
