@@ -66,58 +66,58 @@ namespace BradeMex
 
             DateTime lfecha = AConsulta.FechaFinalPeriodoActual;
             
-            DateTime lFechaInicioAnterior;
-            DateTime lFechaFinalAnterior;
-            DateTime lFechaInicioAnterior1;
-            DateTime lFechaFinalAnterior1;
+            DateTime lFechaInicioActualSemestre1;
+            DateTime lFechaFinalActualSemestre1;
+            DateTime lFechaInicioAnteriorSemestre1;
+            DateTime lFechaFinalAnteriorSemestre1;
 
             
             // Second-half dates are set only for cutoffs after June; they start at
             // DateTime.MinValue so the compiler accepts them, and they are read only under the
             // same condition.
-            DateTime lFechaInicioAnterior2 = new DateTime();
-            DateTime lFechaFinalAnterior2 = new DateTime();
-            DateTime lFechaInicioAnterior3 = new DateTime();
-            DateTime lFechaFinalAnterior3 = new DateTime();
+            DateTime lFechaInicioActualSemestre2 = new DateTime();
+            DateTime lFechaFinalActualSemestre2 = new DateTime();
+            DateTime lFechaInicioAnteriorSemestre2 = new DateTime();
+            DateTime lFechaFinalAnteriorSemestre2 = new DateTime();
       
             // A cutoff of 15 Sep 2023 gives a first half of 1 Jan to 30 Jun and a second half of 1
             // Jul to 15 Sep; a cutoff of 10 Apr gives only 1 Jan to 10 Apr.
             if (lfecha.Month > 6)
             {                
-                lFechaInicioAnterior = new DateTime(lfecha.Year, 1, 1);
-                lFechaFinalAnterior = new DateTime(lfecha.Year, 6, 30);
+                lFechaInicioActualSemestre1 = new DateTime(lfecha.Year, 1, 1);
+                lFechaFinalActualSemestre1 = new DateTime(lfecha.Year, 6, 30);
 
                 // The prior-year bounds are derived from the current bounds, so both years cover
                 // matching stretches of days.
-                lFechaInicioAnterior1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioAnterior);
-                lFechaFinalAnterior1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalAnterior);
+                lFechaInicioAnteriorSemestre1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioActualSemestre1);
+                lFechaFinalAnteriorSemestre1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalActualSemestre1);
                                                 
-                lFechaInicioAnterior2 = new DateTime(lfecha.Year, 7, 1);
-                lFechaFinalAnterior2 = lfecha;
+                lFechaInicioActualSemestre2 = new DateTime(lfecha.Year, 7, 1);
+                lFechaFinalActualSemestre2 = lfecha;
 
-                lFechaInicioAnterior3 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioAnterior2);
-                lFechaFinalAnterior3 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalAnterior2);
+                lFechaInicioAnteriorSemestre2 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioActualSemestre2);
+                lFechaFinalAnteriorSemestre2 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalActualSemestre2);
             }
             else
             {
-                lFechaInicioAnterior = new DateTime(lfecha.Year, 1, 1);
-                lFechaFinalAnterior = lfecha;
+                lFechaInicioActualSemestre1 = new DateTime(lfecha.Year, 1, 1);
+                lFechaFinalActualSemestre1 = lfecha;
                 
-                lFechaInicioAnterior1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioAnterior);
-                lFechaFinalAnterior1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalAnterior);
+                lFechaInicioAnteriorSemestre1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioActualSemestre1);
+                lFechaFinalAnteriorSemestre1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalActualSemestre1);
             }
             
-            string tc = string.Empty;
+            string tipoCompra = string.Empty;
       
             // Any other purchase type leaves the code empty and passes it to the query as it
             // stands.
             switch(AConsulta.TipoCompra)
             {
                 case TmspConsComprasAnio.TmspTipoCompra.tpcmprNeta:
-                    tc = "N";
+                    tipoCompra = "N";
                     break;
                 case TmspConsComprasAnio.TmspTipoCompra.tpcmprBruta:
-                    tc = "B";
+                    tipoCompra = "B";
                     break;
             }
 
@@ -168,12 +168,12 @@ namespace BradeMex
 
             ASesionBD.SetQuery(lsqlqry.ToString());
             ASesionBD.SetQueryParam("V_PROVEEDOR_ID", AConsulta.ProveedorId);
-            ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnterior);
-            ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnterior);
+            ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioActualSemestre1);
+            ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalActualSemestre1);
             // A warehouse id of 0 is always passed; the warehouse filter goes through the element
             // id instead.
             ASesionBD.SetQueryParam("V_ALMACEN_ID", 0);
-            ASesionBD.SetQueryParam("V_TIPO_COMPRA", tc);
+            ASesionBD.SetQueryParam("V_TIPO_COMPRA", tipoCompra);
             ASesionBD.SetQueryParam("V_TIPO_DESGLOSE", filtro);
 
             if (AConsulta.FiltrarConsulta)
@@ -189,10 +189,10 @@ namespace BradeMex
                 
                 ASesionBD.SetQuery(lsqlqry.ToString());
                 ASesionBD.SetQueryParam("V_PROVEEDOR_ID", AConsulta.ProveedorId);
-                ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnterior2);
-                ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnterior2);
+                ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioActualSemestre2);
+                ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalActualSemestre2);
                 ASesionBD.SetQueryParam("V_ALMACEN_ID", 0);
-                ASesionBD.SetQueryParam("V_TIPO_COMPRA", tc);
+                ASesionBD.SetQueryParam("V_TIPO_COMPRA", tipoCompra);
                 ASesionBD.SetQueryParam("V_TIPO_DESGLOSE", filtro);
                 
                 if (AConsulta.FiltrarConsulta)
@@ -208,10 +208,10 @@ namespace BradeMex
                 // Obtiene el detalle del primer semestre del año anterior.
                 ASesionBD.SetQuery(lsqlqry.ToString());
                 ASesionBD.SetQueryParam("V_PROVEEDOR_ID", AConsulta.ProveedorId);
-                ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnterior1);
-                ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnterior1);
+                ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnteriorSemestre1);
+                ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnteriorSemestre1);
                 ASesionBD.SetQueryParam("V_ALMACEN_ID", 0);
-                ASesionBD.SetQueryParam("V_TIPO_COMPRA", tc);
+                ASesionBD.SetQueryParam("V_TIPO_COMPRA", tipoCompra);
                 ASesionBD.SetQueryParam("V_TIPO_DESGLOSE", filtro);
 
                 if (AConsulta.FiltrarConsulta)
@@ -226,10 +226,10 @@ namespace BradeMex
                     // Obtiene el detalle del segundo semestre del año anterior.
                     ASesionBD.SetQuery(lsqlqry.ToString());
                     ASesionBD.SetQueryParam("V_PROVEEDOR_ID", AConsulta.ProveedorId);
-                    ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnterior3);
-                    ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnterior3);
+                    ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnteriorSemestre2);
+                    ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnteriorSemestre2);
                     ASesionBD.SetQueryParam("V_ALMACEN_ID", 0);
-                    ASesionBD.SetQueryParam("V_TIPO_COMPRA", tc);
+                    ASesionBD.SetQueryParam("V_TIPO_COMPRA", tipoCompra);
                     ASesionBD.SetQueryParam("V_TIPO_DESGLOSE", filtro);
 
                     if (AConsulta.FiltrarConsulta)

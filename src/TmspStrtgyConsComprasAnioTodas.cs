@@ -62,53 +62,53 @@ namespace BradeMex
 
             DateTime lfecha = AConsulta.FechaFinalPeriodoActual;
             
-            DateTime lFechaInicioAnterior;
-            DateTime lFechaFinalAnterior;
-            DateTime lFechaInicioAnterior1;
-            DateTime lFechaFinalAnterior1;
+            DateTime lFechaInicioActualSemestre1;
+            DateTime lFechaFinalActualSemestre1;
+            DateTime lFechaInicioAnteriorSemestre1;
+            DateTime lFechaFinalAnteriorSemestre1;
 
             
             // Second-half dates stay at DateTime.MinValue unless the cutoff month is after June,
             // and they are read only in that case.
-            DateTime lFechaInicioAnterior2 = new DateTime();
-            DateTime lFechaFinalAnterior2 = new DateTime();
-            DateTime lFechaInicioAnterior3 = new DateTime();
-            DateTime lFechaFinalAnterior3 = new DateTime();
+            DateTime lFechaInicioActualSemestre2 = new DateTime();
+            DateTime lFechaFinalActualSemestre2 = new DateTime();
+            DateTime lFechaInicioAnteriorSemestre2 = new DateTime();
+            DateTime lFechaFinalAnteriorSemestre2 = new DateTime();
       
             // A cutoff of 20 Oct gives 1 Jan to 30 Jun and 1 Jul to 20 Oct; a cutoff of 31 Mar
             // gives only 1 Jan to 31 Mar.
             if (lfecha.Month > 6)
             {                
-                lFechaInicioAnterior = new DateTime(lfecha.Year, 1, 1);
-                lFechaFinalAnterior = new DateTime(lfecha.Year, 6, 30);
+                lFechaInicioActualSemestre1 = new DateTime(lfecha.Year, 1, 1);
+                lFechaFinalActualSemestre1 = new DateTime(lfecha.Year, 6, 30);
 
-                lFechaInicioAnterior1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioAnterior);
-                lFechaFinalAnterior1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalAnterior);
+                lFechaInicioAnteriorSemestre1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioActualSemestre1);
+                lFechaFinalAnteriorSemestre1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalActualSemestre1);
                                                 
-                lFechaInicioAnterior2 = new DateTime(lfecha.Year, 7, 1);
-                lFechaFinalAnterior2 = lfecha;
+                lFechaInicioActualSemestre2 = new DateTime(lfecha.Year, 7, 1);
+                lFechaFinalActualSemestre2 = lfecha;
 
-                lFechaInicioAnterior3 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioAnterior2);
-                lFechaFinalAnterior3 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalAnterior2);
+                lFechaInicioAnteriorSemestre2 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioActualSemestre2);
+                lFechaFinalAnteriorSemestre2 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalActualSemestre2);
             }
             else
             {
-                lFechaInicioAnterior = new DateTime(lfecha.Year, 1, 1);
-                lFechaFinalAnterior = lfecha;
+                lFechaInicioActualSemestre1 = new DateTime(lfecha.Year, 1, 1);
+                lFechaFinalActualSemestre1 = lfecha;
                 
-                lFechaInicioAnterior1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioAnterior);
-                lFechaFinalAnterior1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalAnterior);
+                lFechaInicioAnteriorSemestre1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaInicioActualSemestre1);
+                lFechaFinalAnteriorSemestre1 = TmspPeriodoDeFechas.GetFechaAnterior(lFechaFinalActualSemestre1);
             }
             
-            string tc = string.Empty;
+            string tipoCompra = string.Empty;
       
             switch(AConsulta.TipoCompra)
             {
                 case TmspConsComprasAnio.TmspTipoCompra.tpcmprNeta:
-                    tc = "N";
+                    tipoCompra = "N";
                     break;
                 case TmspConsComprasAnio.TmspTipoCompra.tpcmprBruta:
-                    tc = "B";
+                    tipoCompra = "B";
                     break;
             }
 
@@ -169,11 +169,11 @@ namespace BradeMex
             }
 
             ASesionBD.SetQuery(lsqlqry.ToString());
-            ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnterior);
-            ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnterior);
+            ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioActualSemestre1);
+            ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalActualSemestre1);
             // Warehouse id 0 is always passed; warehouse filtering is done through the element id.
             ASesionBD.SetQueryParam("V_ALMACEN_ID", 0);
-            ASesionBD.SetQueryParam("V_TIPO_COMPRA", tc);
+            ASesionBD.SetQueryParam("V_TIPO_COMPRA", tipoCompra);
             ASesionBD.SetQueryParam("V_TIPO_DESGLOSE", filtro);
 
             if (AConsulta.FiltrarConsulta)
@@ -187,10 +187,10 @@ namespace BradeMex
             if (lfecha.Month > 6)
             {
                 ASesionBD.SetQuery(lsqlqry.ToString());
-                ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnterior2);
-                ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnterior2);
+                ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioActualSemestre2);
+                ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalActualSemestre2);
                 ASesionBD.SetQueryParam("V_ALMACEN_ID", 0);
-                ASesionBD.SetQueryParam("V_TIPO_COMPRA", tc);
+                ASesionBD.SetQueryParam("V_TIPO_COMPRA", tipoCompra);
                 ASesionBD.SetQueryParam("V_TIPO_DESGLOSE", filtro);
                 
                 if (AConsulta.FiltrarConsulta)
@@ -205,10 +205,10 @@ namespace BradeMex
             {
                 // Obtiene el detalle del primer semestre del año anterior.
                 ASesionBD.SetQuery(lsqlqry.ToString());
-                ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnterior1);
-                ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnterior1);
+                ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnteriorSemestre1);
+                ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnteriorSemestre1);
                 ASesionBD.SetQueryParam("V_ALMACEN_ID", 0);
-                ASesionBD.SetQueryParam("V_TIPO_COMPRA", tc);
+                ASesionBD.SetQueryParam("V_TIPO_COMPRA", tipoCompra);
                 ASesionBD.SetQueryParam("V_TIPO_DESGLOSE", filtro);
 
                 if (AConsulta.FiltrarConsulta)
@@ -222,10 +222,10 @@ namespace BradeMex
                 {
                     // Obtiene el detalle del segundo semestre del año anterior.
                     ASesionBD.SetQuery(lsqlqry.ToString());
-                    ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnterior3);
-                    ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnterior3);
+                    ASesionBD.SetQueryParam("V_FECHA_INI", lFechaInicioAnteriorSemestre2);
+                    ASesionBD.SetQueryParam("V_FECHA_FIN", lFechaFinalAnteriorSemestre2);
                     ASesionBD.SetQueryParam("V_ALMACEN_ID", 0);
-                    ASesionBD.SetQueryParam("V_TIPO_COMPRA", tc);
+                    ASesionBD.SetQueryParam("V_TIPO_COMPRA", tipoCompra);
                     ASesionBD.SetQueryParam("V_TIPO_DESGLOSE", filtro);
 
                     if (AConsulta.FiltrarConsulta)
