@@ -59,9 +59,8 @@ namespace BradeMex
             // runs.
             if (AConsulta.TipoConsulta != TmspTiposComunesCompras.TmspTipoConsultaCompras.tpcnsltProveedor)
             {
-                ApplicationException lexception = new ApplicationException("El tipo de consulta no es el adecuado para" + 
+                throw new ApplicationException("El tipo de consulta no es el adecuado para" + 
                         "este persistor.");
-                throw lexception;
             }
 
             DateTime lfecha = AConsulta.FechaFinalPeriodoActual;

@@ -55,9 +55,8 @@ namespace BradeMex
             // the database.
             if (AConsulta.TipoConsulta != TmspTiposComunesCompras.TmspTipoConsultaCompras.tpcnsltTodos)
             {
-                ApplicationException lexception = new ApplicationException("El tipo de consulta no es el adecuado para" + 
+                throw new ApplicationException("El tipo de consulta no es el adecuado para" + 
                         "este persistor.");
-                throw lexception;
             }
 
             DateTime lfecha = AConsulta.FechaFinalPeriodoActual;

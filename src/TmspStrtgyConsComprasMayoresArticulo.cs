@@ -34,9 +34,8 @@ namespace BradeMex
             // cleared.
             if (AConsulta.TipoConsulta != TmspTiposComunesCompras.TmspTipoConsultaCompras.tpcnsltArticulo)
             {
-                ApplicationException lexception = new ApplicationException("El tipo de consulta no es el adecuado para" + 
+                throw new ApplicationException("El tipo de consulta no es el adecuado para" + 
                         "este persistor.");
-                throw lexception;
             }
 
             // Inicializa los objetos que contendran el resltado obtenido del "AConsulta.TipoConsulta"

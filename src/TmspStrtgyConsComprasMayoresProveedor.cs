@@ -35,9 +35,8 @@ namespace BradeMex
             // are cleared.
             if (AConsulta.TipoConsulta != TmspTiposComunesCompras.TmspTipoConsultaCompras.tpcnsltProveedor)
             {
-                ApplicationException lexception = new ApplicationException("El tipo de consulta no es el adecuado para" + 
+                throw new ApplicationException("El tipo de consulta no es el adecuado para" + 
                         "este persistor.");
-                throw lexception;
             }
 
             // Inicializa los objetos que contendran el resultado obtenido del "AConsulta.TipoConsulta"
