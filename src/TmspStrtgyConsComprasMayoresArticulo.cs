@@ -105,34 +105,34 @@ namespace BradeMex
             }
 
             // Tipo de datos (DOLARES - UNIDADES)
-            string lcampoConsultaPorImporte = "COMPRA_IMPORTE_PER";
+            string lcampoConsulta = "COMPRA_IMPORTE_PER";
             // Amounts are the default; choosing units switches to the unit column for both the
             // total and the rows.
             if (AConsulta.TipoDatosConsulta == TmspTiposComunesCompras.TmspTipoDatosConsulta.tpdtscnsltUnidades)
             {
-                lcampoConsultaPorImporte = "COMPRA_UNID_PER";
+                lcampoConsulta = "COMPRA_UNID_PER";
             }
 
             StringBuilder lSqlQry = new StringBuilder();
-            StringBuilder lSqlQry2 = new StringBuilder();
+            StringBuilder lSqlQryTotales = new StringBuilder();
                         
             // A "1" is appended to the column name, so the first period column is read, e.g.
             // COMPRA_IMPORTE_PER1.
-            lSqlQry2.Append("SELECT SUM(");
-            lSqlQry2.Append(lcampoConsultaPorImporte);
-            lSqlQry2.AppendLine("1) AS CANTIDAD_TOTAL, ");
+            lSqlQryTotales.Append("SELECT SUM(");
+            lSqlQryTotales.Append(lcampoConsulta);
+            lSqlQryTotales.AppendLine("1) AS CANTIDAD_TOTAL, ");
             // The count and percentage come back as 0.0 placeholders and are left for the caller
             // to fill.
-            lSqlQry2.AppendLine("0.0 AS CANTIDAD_N_ELEMENTOS, ");
-            lSqlQry2.AppendLine("0.0 AS PERC ");
-            lSqlQry2.AppendLine("FROM COMPRA_ART_DESGL_2PER(@V_ARTICULO_ID, 0, ");                 
-            lSqlQry2.AppendLine("@V_FECHA_INI,");
+            lSqlQryTotales.AppendLine("0.0 AS CANTIDAD_N_ELEMENTOS, ");
+            lSqlQryTotales.AppendLine("0.0 AS PERC ");
+            lSqlQryTotales.AppendLine("FROM COMPRA_ART_DESGL_2PER(@V_ARTICULO_ID, 0, ");                 
+            lSqlQryTotales.AppendLine("@V_FECHA_INI,");
             // The second period parameters get a fixed start date and NULL, so only the first
             // period is summed.
-            lSqlQry2.AppendLine("@V_FECHA_FIN, '01-01-1000' , NULL, ");
-            lSqlQry2.AppendLine("@V_TIPO_COMPRA, 'A')");
+            lSqlQryTotales.AppendLine("@V_FECHA_FIN, '01-01-1000' , NULL, ");
+            lSqlQryTotales.AppendLine("@V_TIPO_COMPRA, 'A')");
 
-            ASesionBD.SetQuery(lSqlQry2.ToString());
+            ASesionBD.SetQuery(lSqlQryTotales.ToString());
             ASesionBD.SetQueryParam("V_ARTICULO_ID", AConsulta.ArticuloId);                        
             ASesionBD.SetQueryParam("V_FECHA_INI", lfechaini);
             ASesionBD.SetQueryParam("V_FECHA_FIN", lfechafin);
@@ -143,7 +143,7 @@ namespace BradeMex
             // The number of rows returned is capped by NumMaximoElementos through the FIRST
             // clause.
             lSqlQry.AppendLine("SELECT FIRST @MAXIMO NOMBRE, ");            
-            lSqlQry.Append(lcampoConsultaPorImporte);            
+            lSqlQry.Append(lcampoConsulta);            
             lSqlQry.AppendLine("1 AS ");
             lSqlQry.AppendLine("COMPRA_CANTIDAD, 0.0 AS PERC");
             lSqlQry.AppendLine("FROM COMPRA_ART_DESGL_2PER(@V_ARTICULO_ID, 0, ");                 

@@ -107,20 +107,20 @@ namespace BradeMex
             }
 
             StringBuilder lSqlQry = new StringBuilder();
-            StringBuilder lSqlQry2 = new StringBuilder();
+            StringBuilder lSqlQryTotales = new StringBuilder();
 
             // Unlike the item report, only amounts are summed here, with no units option.
-            lSqlQry2.AppendLine("SELECT SUM(COMPRA_IMPORTE_PER1) AS CANTIDAD_TOTAL, ");
-            lSqlQry2.AppendLine("0.0 AS CANTIDAD_N_ELEMENTOS, ");
-            lSqlQry2.AppendLine("0.0 AS PERC ");
-            lSqlQry2.AppendLine("FROM COMPRA_PROV_DESGL_2PER(@V_PROVEEDOR_ID, 0, ");
-            lSqlQry2.AppendLine("@V_FECHA_INI,");
-            lSqlQry2.AppendLine("@V_FECHA_FIN, '01-01-1000' , NULL, ");
+            lSqlQryTotales.AppendLine("SELECT SUM(COMPRA_IMPORTE_PER1) AS CANTIDAD_TOTAL, ");
+            lSqlQryTotales.AppendLine("0.0 AS CANTIDAD_N_ELEMENTOS, ");
+            lSqlQryTotales.AppendLine("0.0 AS PERC ");
+            lSqlQryTotales.AppendLine("FROM COMPRA_PROV_DESGL_2PER(@V_PROVEEDOR_ID, 0, ");
+            lSqlQryTotales.AppendLine("@V_FECHA_INI,");
+            lSqlQryTotales.AppendLine("@V_FECHA_FIN, '01-01-1000' , NULL, ");
             // The second period parameters get a fixed start date and NULL, so only the first
             // period is summed.
-            lSqlQry2.AppendLine("@V_TIPO_COMPRA, 'P')");
+            lSqlQryTotales.AppendLine("@V_TIPO_COMPRA, 'P')");
 
-            ASesionBD.SetQuery(lSqlQry2.ToString());
+            ASesionBD.SetQuery(lSqlQryTotales.ToString());
             ASesionBD.SetQueryParam("V_PROVEEDOR_ID", AConsulta.ProveedorId);            
             ASesionBD.SetQueryParam("V_FECHA_INI", lfechaini);
             ASesionBD.SetQueryParam("V_FECHA_FIN", lfechafin);

@@ -121,7 +121,7 @@ namespace BradeMex
             }
 
             StringBuilder SqlStr;
-            StringBuilder SqlDesglose;
+            StringBuilder SqlTotales;
 
             Int32 ProcesoId;
 
@@ -129,21 +129,21 @@ namespace BradeMex
             // query and the breakdown query use separate ids.
             ProcesoId = GetReporteId(ASesionBD);
 
-            SqlDesglose = new StringBuilder();
+            SqlTotales = new StringBuilder();
 
             // The grand total is always computed with breakdown "P", whatever breakdown the user
             // chose. COALESCE makes an empty period return 0.0 instead of NULL.
-            SqlDesglose.AppendLine("SELECT COALESCE(SUM(COMPRA_IMPORTE),0.0) ");
-            SqlDesglose.AppendLine("AS CANTIDAD_TOTAL, ");
+            SqlTotales.AppendLine("SELECT COALESCE(SUM(COMPRA_IMPORTE),0.0) ");
+            SqlTotales.AppendLine("AS CANTIDAD_TOTAL, ");
             // CANTIDAD_N_ELEMENTOS and PERC come back as 0.0 placeholders; this method never fills
             // them in.
-            SqlDesglose.AppendLine("0.0 AS CANTIDAD_N_ELEMENTOS, ");
-            SqlDesglose.AppendLine("0.0 AS PERC ");
-            SqlDesglose.AppendLine("FROM COMPRA_DESGL_PER(@V_FECHA_INI,@V_FECHA_FIN, ");
-            SqlDesglose.AppendLine("@V_ALMACEN_ID,@V_TIPO_COMPRA,@V_COMPRA_MIN, ");
-            SqlDesglose.AppendLine("@V_TIPO_DESGLOSE, @V_PROCESO_ID) A ");
+            SqlTotales.AppendLine("0.0 AS CANTIDAD_N_ELEMENTOS, ");
+            SqlTotales.AppendLine("0.0 AS PERC ");
+            SqlTotales.AppendLine("FROM COMPRA_DESGL_PER(@V_FECHA_INI,@V_FECHA_FIN, ");
+            SqlTotales.AppendLine("@V_ALMACEN_ID,@V_TIPO_COMPRA,@V_COMPRA_MIN, ");
+            SqlTotales.AppendLine("@V_TIPO_DESGLOSE, @V_PROCESO_ID) A ");
 
-            ASesionBD.SetQuery(SqlDesglose.ToString());
+            ASesionBD.SetQuery(SqlTotales.ToString());
 
             ASesionBD.SetQueryParam("V_FECHA_INI"   , FechaInicial);
             ASesionBD.SetQueryParam("V_FECHA_FIN"   , FechaFinal);

@@ -142,10 +142,10 @@ namespace BradeMex
             // The base column name gets "1" or "2" appended below. For example, COMPRA_UNID_PER
             // becomes COMPRA_UNID_PER1 for the current period and COMPRA_UNID_PER2 for the earlier
             // one.
-            var TipoDatosConsulta = "COMPRA_IMPORTE_PER";
+            var CampoConsulta = "COMPRA_IMPORTE_PER";
             if (AConsulta.TipoDatosConsulta ==
                 TmspTiposComunesCompras.TmspTipoDatosConsulta.tpdtscnsltUnidades)
-                TipoDatosConsulta = "COMPRA_UNID_PER";
+                CampoConsulta = "COMPRA_UNID_PER";
 
             StringBuilder SqlStr;
 
@@ -155,10 +155,10 @@ namespace BradeMex
             {
                 SqlStr.AppendLine("SELECT A.ELEM_ID, A.NOMBRE, ");
                 SqlStr.Append("SUM(A.");
-                SqlStr.Append(TipoDatosConsulta);
+                SqlStr.Append(CampoConsulta);
                 SqlStr.AppendLine("1) AS COMPRA_CANTIDAD_ACTUAL, ");
                 SqlStr.Append("SUM(A.");
-                SqlStr.Append(TipoDatosConsulta);
+                SqlStr.Append(CampoConsulta);
                 SqlStr.AppendLine("2) AS COMPRA_CANTIDAD_ANTERIOR, ");
                 SqlStr.AppendLine("0.0 AS PERC ");
                 SqlStr.AppendLine("FROM ");
@@ -186,10 +186,10 @@ namespace BradeMex
 
             SqlStr.AppendLine("SELECT ");
             SqlStr.Append("SUM(A.");
-            SqlStr.Append(TipoDatosConsulta);
+            SqlStr.Append(CampoConsulta);
             SqlStr.AppendLine("1) AS COMPRA_CANTIDAD_ACTUAL, ");
             SqlStr.Append("SUM(A.");
-            SqlStr.Append(TipoDatosConsulta);
+            SqlStr.Append(CampoConsulta);
             SqlStr.Append("2) AS COMPRA_CANTIDAD_ANTERIOR, ");
             SqlStr.AppendLine("0.0 AS PERC ");
             SqlStr.AppendLine("FROM ");
