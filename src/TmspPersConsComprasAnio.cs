@@ -208,36 +208,36 @@ namespace BradeMex
                 lnMesInicial = 0;
             else
                 lnMesInicial = 6;
-            DataRow ldrORigen = ATablaOrigen.Rows[0];
+            DataRow ldrOrigen = ATablaOrigen.Rows[0];
             if (ADatosActuales)
             {
                 ATablaDestino.Rows[lnMesInicial + 0]["COMPRA_CANTIDAD_ACTUAL"] =
-                                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_1"].ToString());
+                                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_1"].ToString());
                 ATablaDestino.Rows[lnMesInicial + 1]["COMPRA_CANTIDAD_ACTUAL"] =
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_2"].ToString());
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_2"].ToString());
                 ATablaDestino.Rows[lnMesInicial + 2]["COMPRA_CANTIDAD_ACTUAL"] =
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_3"].ToString());
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_3"].ToString());
                 ATablaDestino.Rows[lnMesInicial + 3]["COMPRA_CANTIDAD_ACTUAL"] =
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_4"].ToString());
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_4"].ToString());
                 ATablaDestino.Rows[lnMesInicial + 4]["COMPRA_CANTIDAD_ACTUAL"] =
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_5"].ToString());
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_5"].ToString());
                 ATablaDestino.Rows[lnMesInicial + 5]["COMPRA_CANTIDAD_ACTUAL"] =
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_6"].ToString());
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_6"].ToString());
                 return;
             }
 
             ATablaDestino.Rows[lnMesInicial + 0]["COMPRA_CANTIDAD_ANTERIOR"] =
-                TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_1"].ToString());
+                TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_1"].ToString());
             ATablaDestino.Rows[lnMesInicial + 1]["COMPRA_CANTIDAD_ANTERIOR"] =
-                TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_2"].ToString());
+                TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_2"].ToString());
             ATablaDestino.Rows[lnMesInicial + 2]["COMPRA_CANTIDAD_ANTERIOR"] =
-                TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_3"].ToString());
+                TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_3"].ToString());
             ATablaDestino.Rows[lnMesInicial + 3]["COMPRA_CANTIDAD_ANTERIOR"] =
-                TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_4"].ToString());
+                TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_4"].ToString());
             ATablaDestino.Rows[lnMesInicial + 4]["COMPRA_CANTIDAD_ANTERIOR"] =
-                TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_5"].ToString());
+                TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_5"].ToString());
             ATablaDestino.Rows[lnMesInicial + 5]["COMPRA_CANTIDAD_ANTERIOR"] =
-                TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_6"].ToString());
+                TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_6"].ToString());
         }
 
 
@@ -250,28 +250,28 @@ namespace BradeMex
             if (ATablaOrigen == null || ATablaOrigen.Rows.Count < 1)
                 return;
 
-            DataRow ldrORigen = ATablaOrigen.Rows[0];
+            DataRow ldrOrigen = ATablaOrigen.Rows[0];
             if (ADatosActuales)
             {
                 ATablaDestino.Rows[0]["COMPRA_CANTIDAD_ACTUAL"] =
                     TmspOpcion.OpcStrToDecimal(ATablaDestino.Rows[0]["COMPRA_CANTIDAD_ACTUAL"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_1"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_2"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_3"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_4"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_5"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_6"].ToString());
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_1"].ToString()) +
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_2"].ToString()) +
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_3"].ToString()) +
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_4"].ToString()) +
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_5"].ToString()) +
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_6"].ToString());
             }
             else
             {
                 ATablaDestino.Rows[0]["COMPRA_CANTIDAD_ANTERIOR"] =
                     TmspOpcion.OpcStrToDecimal(ATablaDestino.Rows[0]["COMPRA_CANTIDAD_ANTERIOR"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_1"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_2"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_3"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_4"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_5"].ToString()) +
-                    TmspOpcion.OpcStrToDecimal(ldrORigen["COMPRA_6"].ToString());
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_1"].ToString()) +
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_2"].ToString()) +
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_3"].ToString()) +
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_4"].ToString()) +
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_5"].ToString()) +
+                    TmspOpcion.OpcStrToDecimal(ldrOrigen["COMPRA_6"].ToString());
             }
         }
 

@@ -43,9 +43,9 @@ namespace BradeMex
 		protected
     override void GuardarSerializado(ImspConsulta AConsulta)
 		{
-      TmspConsComprasPeriodo conscomprasanio =
+      TmspConsComprasPeriodo consulta =
         AConsulta as TmspConsComprasPeriodo;
-      FPersValorSerializado.Guardar<TmspConsComprasPeriodo>(conscomprasanio);
+      FPersValorSerializado.Guardar<TmspConsComprasPeriodo>(consulta);
     }
 		
 		public override void ObtenerDatos(ImspConsulta AConsComprasPeriodo)
@@ -79,14 +79,14 @@ namespace BradeMex
       TmspConsComprasPeriodo AConsComprasPeriodo) {
       if (AConsComprasPeriodo.DesglosarResultados) {
         DataTable tblTotales = new DataTable();
-        DataColumn dtColumn1 = new DataColumn("COMPRA_CANTIDAD_ACTUAL",
+        DataColumn dtColumn = new DataColumn("COMPRA_CANTIDAD_ACTUAL",
           typeof(decimal));
-        tblTotales.Columns.Add(dtColumn1);
-        dtColumn1 = new DataColumn("COMPRA_CANTIDAD_ANTERIOR",
+        tblTotales.Columns.Add(dtColumn);
+        dtColumn = new DataColumn("COMPRA_CANTIDAD_ANTERIOR",
           typeof(decimal));
-        tblTotales.Columns.Add(dtColumn1);
-        dtColumn1 = new DataColumn("PERC", typeof(decimal));
-        tblTotales.Columns.Add(dtColumn1);
+        tblTotales.Columns.Add(dtColumn);
+        dtColumn = new DataColumn("PERC", typeof(decimal));
+        tblTotales.Columns.Add(dtColumn);
 
         decimal totalActual = 0;
         decimal totalAnterior = 0;
